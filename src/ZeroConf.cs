@@ -277,7 +277,7 @@ namespace ZeroConfBrowser
                                 ip.Trim();
 
                                 //try to find the timeout...
-                                string timeout = replyItem.Substring(replyItem.IndexOf("L:") + 2);
+                                string timeout = replyItem.Substring(replyItem.IndexOf("ttl:") + 4);
                                 timeout = timeout.Remove(timeout.IndexOf(" "));
 
                                 //try to find the associated hardware address...                       

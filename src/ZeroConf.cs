@@ -371,8 +371,9 @@ namespace ZeroConfBrowser
                     // The TTL is 32 bits, sent as a high word then a low word. For example, 0x0000
                     // then 0x1194 gives 4500 seconds.
                     int ttl = (GetWord(ref b, ref plen) << 16) + GetWord(ref b, ref plen); //expect over 2 words
-                    // rdlength is only used to skip records whose type is not parsed below. For
-                    // known types, plen moves by exactly the bytes each branch reads.
+                    // rdlength is used to skip records whose type is not parsed below, and the
+                    // strings of a TXT record after its first. For the other known types, plen
+                    // moves by exactly the bytes each branch reads.
                     int rdlength = GetWord(ref b, ref plen); //expect 1 words
                     r += " [L:" + label + " type:" + type.ToString() + " class:" + aclass.ToString() + " ttl:" + ttl.ToString() + " rdlen:" + rdlength.ToString() + "]  ";
                     // The A branch puts "IP=" last in the item, which the caller relies on when it
@@ -382,7 +383,11 @@ namespace ZeroConfBrowser
                     else if (type == 12) //then we have a pointer to a service
                         r += "(type=12 'PTR') " + GetFullLabel(ref b, ref plen);
                     else if (type == 16) // TXT
+                    {
+                        int txtstart = plen;
                         r += "(type=16 'TXT') " + GetLabel(ref b, ref plen);
+                        plen = txtstart + rdlength; // skip the TXT record's further strings
+                    }
 
                     else if (type == 28) // AAAA (IPv6)
                     {

@@ -31,7 +31,7 @@ namespace ZeroConfBrowser.Tests
                 Assert.Contains("  From: " + deviceIp, log);
                 Assert.Contains("(type=12 'PTR') B1002-device._http._tcp.local", log);
                 Assert.Contains("(type=33 'SRV') Pri=0 Weight=0 Port=80 Target=B1002-device.local", log);
-                Assert.Contains("(type=16 'TXT') path=/", log);
+                Assert.Contains("(type=16 'TXT') txtvers=1", log);
                 Assert.Contains("  **  Answer 4 [L:B1002-device.local type:1 class:1 ttl:120 rdlen:4]  (type=1 'A') IP=" + deviceIp + "  **", log);
             }
         }

@@ -63,7 +63,9 @@ namespace Device
 
             Record(r, service, 12, 4500, Name(instance));
             Record(r, instance, 33, 120, srv.ToArray());
-            Record(r, instance, 16, 4500, Label("path=/"));
+            List<byte> txt = new List<byte>(Label("txtvers=1"));
+            txt.AddRange(Label("path=/"));
+            Record(r, instance, 16, 4500, txt.ToArray());
             Record(r, host, 1, 120, address.GetAddressBytes());
             return r.ToArray();
         }

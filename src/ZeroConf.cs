@@ -53,7 +53,7 @@ namespace ZeroConfBrowser
             if (!BitConverter.IsLittleEndian) //keep the network byte order in memory
                 Array.Reverse(tmpIP);
 
-            int dList = BitConverter.ToInt32(tmpIP, 0);
+            int destIp = BitConverter.ToInt32(tmpIP, 0);
             // ARP only exists for IPv4, so other families get the unknown placeholder.
             if (IP.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
                 return "??:??:??:??:??";
@@ -61,7 +61,7 @@ namespace ZeroConfBrowser
             try
             {
                 // A nonzero return means no hardware address was resolved.
-                if (SendARP(dList, 0, macAddr, ref macAddrLen) != 0)
+                if (SendARP(destIp, 0, macAddr, ref macAddrLen) != 0)
                     return "??:??:??:??:??";
             }
             catch (Exception ex)

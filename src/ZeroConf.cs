@@ -267,14 +267,11 @@ namespace ZeroConfBrowser
                             if  ((replyItem.Contains("B1002")) && (replyItem.Contains("IP=")))
                             {
                                 Form1.Log("  ** " + replyItem + " **");
-                                string ip = "";
 
                                 // Everything after the first "IP=" is taken as the address. This
                                 // works because the A formatting puts the address at the end of
                                 // the item.
-                                string sName = replyItem.Substring(replyItem.IndexOf("IP=") + 3).Trim();
-                                ip += sName;
-                                ip.Trim();
+                                string ip = replyItem.Substring(replyItem.IndexOf("IP=") + 3).Trim();
 
                                 //try to find the timeout...
                                 string timeout = replyItem.Substring(replyItem.IndexOf("ttl:") + 4);
@@ -289,7 +286,7 @@ namespace ZeroConfBrowser
                                 {
                                     try
                                     {
-                                        macaddress = ZeroConfBrowser.ZeroConf.GetMAC(sName);
+                                        macaddress = ZeroConfBrowser.ZeroConf.GetMAC(ip);
                                     }
                                     catch (System.Exception e)
                                     {

@@ -71,7 +71,7 @@ namespace ZeroConfBrowser
             }
             // SendARP rewrites macAddrLen with the number of bytes it actually filled, so only
             // those bytes are printed.
-            string[] str = new string[(int)macAddrLen];
+            string[] str = new string[macAddrLen];
 
             for (int i = 0; i < macAddrLen; i++)
                 str[i] = macAddr[i].ToString("x2");
@@ -136,7 +136,7 @@ namespace ZeroConfBrowser
                     }
                 }
 
-                Form1.Log("IP address : " + (address==null?null:(address.ToString()))+" ["+intname+"]");
+                Form1.Log("IP address : " + address.ToString()+" ["+intname+"]");
                 // Speed is in bits per second, so 100000000 is shown as 100.
                 Form1.Log("             (" + intstatus + " " + (intspeed / 1000000).ToString() +")");
                 System.Net.IPEndPoint origin = new System.Net.IPEndPoint(address, mDNSPort);
@@ -486,7 +486,7 @@ namespace ZeroConfBrowser
             plen++;
             if (plen >= packet.Length)
                 return 0;
-            w |= (UInt16)(packet[plen]);
+            w |= packet[plen];
             plen++;
             return (w);
         }
@@ -518,7 +518,7 @@ namespace ZeroConfBrowser
         {
             if (p >= packet.Length)
                 return "ERROR";
-            int len = (int)packet[p++];
+            int len = packet[p++];
             string s = "";
             if (len == 0)
                 return s;
@@ -552,7 +552,7 @@ namespace ZeroConfBrowser
             {
                 if (plen >= packet.Length)
                     return "ERROR";
-                int b = (int)packet[plen++];
+                int b = packet[plen++];
                 if (b == 0)
                 {
                     break;
@@ -575,7 +575,7 @@ namespace ZeroConfBrowser
             {
                 if (l1 >= packet.Length)
                     break;
-                int b = (int)packet[l1];
+                int b = packet[l1];
                 if ((b & 192) == 192)
                 {
                     // offset (only final one supported here)

@@ -254,12 +254,11 @@ namespace ZeroConfBrowser
                         rpacket = listener.Receive(ref rep);
 
                         Form1.Log("  From: " + rep.Address.ToString());
-                        string temp = ProcessReply(rpacket);
 
                         // now, because zeroconf is a data exchange that sends lots of different stuff back,
                         // let's break this reply into a '|' delimited array of strings...
 
-                        string[] reply = temp.Split(Convert.ToChar("|"));
+                        string[] reply = ProcessReply(rpacket).Split('|');
 
                         foreach (string replyItem in reply)
                         {
@@ -540,7 +539,6 @@ namespace ZeroConfBrowser
         private static string GetFullLabel(ref byte[] packet, ref int plen)
         {
             string s = "";
-            int offsetv = 0;
             int l1 = plen;
             // compression pointers must always point to an earlier position than the last one followed
             int lowest = plen;
